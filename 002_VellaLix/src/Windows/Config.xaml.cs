@@ -142,7 +142,7 @@ namespace VellaLix.Windows
             List<string> linhas = new List<string>();
             string secaoAtual = null;
 
-            // Guardar por chave composta [Secao].Chave -> linha
+            // Guardar por chave composta [Secao].Chave e pela chave simples -> linha
             Dictionary<string, int> chavesNoIni = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 
             if (File.Exists(configFile))
@@ -169,6 +169,7 @@ namespace VellaLix.Windows
                         string chaveComposta = secaoAtual + "." + chave;
                         // Read before Add, linhas.Count is the index this line is about to take.
                         chavesNoIni[chaveComposta] = linhas.Count; // guarda o índice da linha para editar depois
+                        chavesNoIni[chave] = linhas.Count; // a chave simples acha a linha em qualquer seção
                     }
 
                     linhas.Add(linha);
