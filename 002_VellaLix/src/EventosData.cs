@@ -33,8 +33,8 @@ namespace VellaLix
         {
             public string? Nome { get; set; }
             /// <summary>
-            /// This is copied by reference from EventoInterno; a null value here would throw during
-            /// the weekly calculation.
+            /// This is copied by reference from EventoInterno; a missing schedule becomes an empty
+            /// one, so the event gets no next time.
             /// </summary>
             public Dictionary<int, List<string>>? Schedule { get; set; }
         }

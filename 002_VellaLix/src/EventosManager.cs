@@ -74,20 +74,24 @@ namespace VellaLix
                 var content = await response.Content.ReadAsStringAsync();
                 var brutos = JsonConvert.DeserializeObject<List<EventoBruto>>(content);
 
-                // The list is replaced only after a successful response, but an exception partway
-                // through the loop leaves the entries added so far.
+                // The list is replaced only after a successful response; an event whose schedule
+                // fails to parse is skipped and the others stay.
                 eventos = new List<EventoSimplificado>();
                 foreach (var ev in brutos!)
                 {
                     if (ev.Ativo != 1) continue;
-                    // Schedule is itself a JSON string and is parsed a second time; only its
-                    // Schedule field is kept.
-                    var conf = JsonConvert.DeserializeObject<EventoInterno>(ev.Schedule)!;
-                    eventos.Add(new EventoSimplificado
+                    try
                     {
-                        Nome = ev.Nome,
-                        Schedule = conf.Schedule
-                    });
+                        // Schedule is itself a JSON string and is parsed a second time; only its
+                        // Schedule field is kept, empty when missing.
+                        var conf = JsonConvert.DeserializeObject<EventoInterno>(ev.Schedule)!;
+                        eventos.Add(new EventoSimplificado
+                        {
+                            Nome = ev.Nome,
+                            Schedule = conf.Schedule ?? new Dictionary<int, List<string>>()
+                        });
+                    }
+                    catch { /* Evento inválido: ignora só este */ }
                 }
             }
             catch { /* Falha silenciosa */ }

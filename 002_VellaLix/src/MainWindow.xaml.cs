@@ -90,19 +90,19 @@ namespace VellaLix
                 {
                     if (file.name.Equals("VellaLix.exe", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (await VerifyChecksumAsync(file.name, file.checksum))
+                        if (await VerifyChecksumAsync(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file.name), file.checksum))
                             continue;
 
                         if (!File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VellaLix_Updater.exe")))
                         {
                             await DownloadFileWithProgress(BaseUrl + "VellaLix_Updater.exe", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VellaLix_Updater.exe"));
-                            Process.Start("VellaLix_Updater.exe");
+                            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VellaLix_Updater.exe"));
                             Application.Current.Shutdown();
                             return;
                         }
                         else
                         {
-                            Process.Start("VellaLix_Updater.exe");
+                            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VellaLix_Updater.exe"));
                             Application.Current.Shutdown();
                             return;
                         }
@@ -209,6 +209,7 @@ namespace VellaLix
             {
                 Text_Behind_ProgressBar.Text = "Erro #1004.";
                 btnStartMain.IsEnabled = true;
+                CloseHandle(hMap);
                 return;
             }
 
@@ -223,7 +224,7 @@ namespace VellaLix
 
             try
             {
-                Process.Start("main.exe");
+                Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "main.exe"));
 
                 bool ready = await Task.Run(() => readyEvent.WaitOne(TimeSpan.FromSeconds(15)));
 
@@ -302,7 +303,7 @@ namespace VellaLix
 
                             try
                             {
-                                client.EndConnect(result);
+                                if (connected) client.EndConnect(result);
                             }
                             catch
                             {
@@ -557,7 +558,7 @@ namespace VellaLix
             ellipse.BeginAnimation(System.Windows.Controls.Canvas.TopProperty, animY);
             ellipse.BeginAnimation(System.Windows.Controls.Canvas.LeftProperty, animX);
             ellipse.BeginAnimation(System.Windows.UIElement.OpacityProperty, fadeIn);
-            storyboard.Begin();
+            storyboard.Begin(ellipse, HandoffBehavior.Compose); // o fade-out segue o fade-in
         }
     }
 }

@@ -16,9 +16,9 @@ namespace VellaLix.Windows
     {
         #region Construtores
         /// <summary>
-        /// This relative path resolves against the current working directory.
+        /// The file sits beside the launcher, whatever the working directory.
         /// </summary>
-        string configFile = "Settings.ini";
+        string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.ini");
         private const string regPath = @"Software\Webzen\Mu\Config";
 
         public Config()
