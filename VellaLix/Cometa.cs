@@ -84,16 +84,16 @@ namespace VellaLix
                 {
                     if (segmento is PolyLineSegment linha)
                     {
-                        foreach (Point ponto1 in linha.Points)
+                        foreach (Point proximo in linha.Points)
                         {
-                            _comprimentoPath += (ponto1 - anterior).Length;
-                            anterior = ponto1;
+                            _comprimentoPath += (proximo - anterior).Length;
+                            anterior = proximo;
                         }
                     }
-                    else if (segmento is LineSegment Segmento)
+                    else if (segmento is LineSegment reta)
                     {
-                        _comprimentoPath += (Segmento.Point - anterior).Length;
-                        anterior = Segmento.Point;
+                        _comprimentoPath += (reta.Point - anterior).Length;
+                        anterior = reta.Point;
                     }
                 }
 
@@ -143,7 +143,7 @@ namespace VellaLix
         /// The frame only invalidates; the position is worked out in OnRender from the shared
         /// clock.
         /// </summary>
-        private void Quadro(object sender, EventArgs EventArgs) => InvalidateVisual();
+        private void Quadro(object sender, EventArgs e) => InvalidateVisual();
 
         protected override void OnRender(DrawingContext dc)
         {
@@ -158,23 +158,23 @@ namespace VellaLix
             // path adds Comprimento so the tail fully leaves the end. Example: length 500,
             // Comprimento 120, Pausa 0.5 and Velocidade 260 give 500+120+130=750 px. That is a
             // cycle of about 2.9 s.
-            var Fechado = _plana.Figures.Count == 1 && _plana.Figures[0].IsClosed;
-            var periodo = comprimento + (Fechado ? 0 : Comprimento) + Pausa * Velocidade;
+            var fechado = _plana.Figures.Count == 1 && _plana.Figures[0].IsClosed;
+            var periodo = comprimento + (fechado ? 0 : Comprimento) + Pausa * Velocidade;
 
             // distância percorrida pela cabeça dentro do período
-            var Dash = (Relogio.Elapsed.TotalSeconds + Atraso) * Velocidade % periodo;
+            var cabeca = (Relogio.Elapsed.TotalSeconds + Atraso) * Velocidade % periodo;
 
             // Widest first, so the narrower and more opaque strokes lie on top. The widths are
             // 3.6, 1.8 and 1 times Espessura; the lengths are 1, 0.6 and 0.3 of Comprimento.
-            Desenhar(dc, path, Halo, Espessura * 3.6, Comprimento, Dash, periodo);
-            Desenhar(dc, path, Meio, Espessura * 1.8, Comprimento * 0.6, Dash, periodo);
-            Desenhar(dc, path, Nucleo, Espessura, Comprimento * 0.3, Dash, periodo);
+            Desenhar(dc, path, Halo, Espessura * 3.6, Comprimento, cabeca, periodo);
+            Desenhar(dc, path, Meio, Espessura * 1.8, Comprimento * 0.6, cabeca, periodo);
+            Desenhar(dc, path, Nucleo, Espessura, Comprimento * 0.3, cabeca, periodo);
 
-            // During the tail's exit and the pause, Dash is past the end of the path, so no head
+            // During the tail's exit and the pause, cabeca is past the end of the path, so no head
             // is drawn.
-            if (Dash <= comprimento)
+            if (cabeca <= comprimento)
             {
-                _plana.GetPointAtFractionLength(Dash / comprimento, out Point centro, out _);
+                _plana.GetPointAtFractionLength(cabeca / comprimento, out Point centro, out _);
                 var raio = Espessura * TamanhoBrilho;
                 dc.DrawEllipse(Brilho, null, centro, raio, raio);
             }
@@ -192,19 +192,19 @@ namespace VellaLix
             // DashStyle counts in multiples of pen thickness, hence the division by th. The offset
             // makes the dash end at distance cabeca. Example: len 120 and cabeca 300 give a dash
             // from 180 to 300.
-            var Dash = new DashStyle(
+            var tracejado = new DashStyle(
                 new[] { len / th, (periodo - len) / th },
                 (len - cabeca) / th);
 
-            var Stroke = new Pen(b, th)
+            var caneta = new Pen(b, th)
             {
-                DashStyle = Dash,
+                DashStyle = tracejado,
                 DashCap = PenLineCap.Round,
                 StartLineCap = PenLineCap.Round,
                 EndLineCap = PenLineCap.Round,
                 LineJoin = PenLineJoin.Round
             };
-            dc.DrawGeometry(null, Stroke, g);
+            dc.DrawGeometry(null, caneta, g);
         }
 
         private static Brush CriarBrilho()

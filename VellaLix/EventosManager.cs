@@ -342,17 +342,16 @@ namespace VellaLix
         /// </summary>
         private string FormatRemainingTime(int seconds)
         {
-            // Despite the name, this counts whole days: 90061 s gives 1 day and a remainder of
-            // 3661 s, shown as "1d 01h".
-            int week = seconds / (60 * 60 * 24);
+            // Whole days: 90061 s gives 1 day and a remainder of 3661 s, shown as "1d 01h".
+            int day = seconds / (60 * 60 * 24);
             int remainder = seconds % (60 * 60 * 24);
             int hour = remainder / 3600;
             int minute = (remainder % 3600) / 60;
             int second = remainder % 60;
 
             // Example: 3600 s gives "01:00:00", 3599 s gives "59:59", and 86400 s gives "1d 00h".
-            if (week >= 1)
-                return $"{week}d {hour:D2}h";
+            if (day >= 1)
+                return $"{day}d {hour:D2}h";
             else if (seconds >= 3600)
                 return $"{hour:D2}:{minute:D2}:{second:D2}";
             else

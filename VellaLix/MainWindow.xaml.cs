@@ -59,7 +59,7 @@ namespace VellaLix
             }
         }
 
-        private static bool ParecesJson(string? conteudo)
+        private static bool PareceJson(string? conteudo)
         {
             if (string.IsNullOrWhiteSpace(conteudo)) return false;
             var primeiro = conteudo.TrimStart();
@@ -168,7 +168,7 @@ namespace VellaLix
             if (!response.IsSuccessStatusCode) return null;
 
             var json = await response.Content.ReadAsStringAsync();
-            if (!ParecesJson(json)) return null;
+            if (!PareceJson(json)) return null;
 
             try
             {
@@ -371,7 +371,7 @@ namespace VellaLix
             if (!response.IsSuccessStatusCode) return new List<Noticia>();
 
             var json = await response.Content.ReadAsStringAsync();
-            if (!ParecesJson(json)) return new List<Noticia>();
+            if (!PareceJson(json)) return new List<Noticia>();
 
             try
             {

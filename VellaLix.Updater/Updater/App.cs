@@ -28,7 +28,7 @@ internal static class VisualVellaLix
 {
     public static VisualUpdater Criar()
     {
-        var visual = new VisualUpdater
+        return new VisualUpdater
         {
             NomeServidor  = PerfilVellaLix.Perfil.Nome,
             Icone         = CarregarIcone(),
@@ -41,7 +41,6 @@ internal static class VisualVellaLix
             FundoBotao    = Pincel("#12FF8A20"),
             BordaBotao    = Pincel("#66C8701E"),
         };
-        return visual;
     }
 
     /// <summary>O favicon do próprio exe do updater, via pack URI (ou null, se a leitura

@@ -67,7 +67,7 @@ namespace VellaLix.Windows
                     // A stored language that matches no item leaves the combo box as it was.
                     SetComboBoxSelected(cmbLanguage, lang);
                     windowsmode.IsOn = Convert.ToInt32(key.GetValue("WindowMode", 0)) == 1;
-                    song.IsOn = Convert.ToInt32(key.GetValue("SoundOnOFF", 0)) == 1;
+                    som.IsOn = Convert.ToInt32(key.GetValue("SoundOnOFF", 0)) == 1;
                     musica.IsOn = Convert.ToInt32(key.GetValue("MusicOnOFF", 0)) == 1;
                     // The Slider holds the value within 0 to 10.
                     volume.Value = Convert.ToInt32(key.GetValue("VolumeLevel", 0));
@@ -112,7 +112,7 @@ namespace VellaLix.Windows
                     // as "Por".
                     key.SetValue("LangSelection", GetComboBoxSelected(cmbLanguage));
                     key.SetValue("WindowMode", Convert.ToInt32(windowsmode.IsOn));
-                    key.SetValue("SoundOnOFF",Convert.ToInt32(song.IsOn));
+                    key.SetValue("SoundOnOFF",Convert.ToInt32(som.IsOn));
                     key.SetValue("MusicOnOFF", Convert.ToInt32(musica.IsOn));
                     // Snapping keeps the slider on whole ticks 0 to 10, so the conversion loses
                     // nothing.
